@@ -693,8 +693,8 @@ namespace MaskedTextBox.Control
                         long maximumHexadecimalValue = Convert.ToInt64(this.MaximumHexadecimalValue, 16);
 
                         // Same two bounds as the integer case, in base 16. Blanks read as 0 for
-                        // valueCreated and as 9, not F, for valueTyped. Example: typing 'A' at 0
-                        // over "__" gives 0xA0 and 0xA9.
+                        // valueCreated and as F for valueTyped. Example: typing 'A' at 0 over "__"
+                        // gives 0xA0 and 0xAF.
                         for (int currentPosition = 0; currentPosition < this.Text.Length; currentPosition++)
                         {
                             if (currentPosition == position)
@@ -712,14 +712,13 @@ namespace MaskedTextBox.Control
                                     if (this.Text[currentPosition] == '_')
                                     {
                                         valueCreated *= 16;
-                                        valueTyped = valueTyped * 16 + 9;
+                                        valueTyped = valueTyped * 16 + 15;
                                     }
                         }
 
-                        // The bounds are checked in the opposite pairing to the integer case. The
-                        // largest completion is compared to the maximum, and the smallest to the
-                        // minimum.
-                        if (valueTyped <= maximumHexadecimalValue && valueCreated >= minimumHexValue)
+                        // As in the integer case, accepts while the smallest completion does not
+                        // pass the maximum and the largest can still reach the minimum.
+                        if (valueCreated <= maximumHexadecimalValue && valueTyped >= minimumHexValue)
                         {
                             // The accepted character is written here and the caret advanced.
                             // isValid is left false, so OnPreviewTextInput does not write it a
@@ -729,7 +728,7 @@ namespace MaskedTextBox.Control
                         }
                         else
                         {
-                            if (valueTyped > maximumHexadecimalValue)
+                            if (valueCreated > maximumHexadecimalValue)
                             {
                                 InternallyModified = true;
                                 this.Text = this.MaximumHexadecimalValue;
