@@ -1060,11 +1060,10 @@ namespace MaskedTextBox.Control
                             if (validHourPart == true && position == 0)
                             {
                                 // A first hour digit that pushes past the limit is accepted after
-                                // resetting the second hour digit to '0'.
+                                // resetting the second hour digit to '0'. OnPreviewTextInput then
+                                // writes the digit and moves the caret.
                                 try
                                 {
-                                    InternallyModified = true;
-
                                     char[] chars = this.Text.ToCharArray();
                                     chars[1] = '0';
                                     this.Text = new String(chars);
@@ -1370,6 +1369,7 @@ namespace MaskedTextBox.Control
                                     InternallyModified = true;
 
                                     textToArray = this.Text.ToCharArray();
+                                    textToArray[10] = input;
                                     textToArray[11] = '0';
                                     this.Text = new String(textToArray);
 
