@@ -19,6 +19,7 @@ namespace Example
         public static void Main(string[] args)
         {
             string culture = args.Length > 0 ? args[0] : "en-US";
+            Application application = new Application();
 
             CompositionContainer container = new CompositionContainer(
                 new AssemblyCatalog(typeof(WintoolModbusDictionary.EnglishLanguage).Assembly));
@@ -27,7 +28,6 @@ namespace Example
                 .First(export => culture.Equals(export.Metadata["Culture"]))
                 .Value;
 
-            Application application = new Application();
             application.Resources.MergedDictionaries.Add(dictionary);
 
             Label label = new Label();
