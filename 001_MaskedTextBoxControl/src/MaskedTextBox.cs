@@ -688,13 +688,14 @@ namespace MaskedTextBox.Control
                         long valueCreated = 0;
                         long valueTyped = 0;
                         // MinimumValue is read as hexadecimal here and falls back to "0" when
-                        // unset. Both values must be valid base-16 strings.
+                        // unset. An unset maximum sets no limit. Both values must be valid
+                        // base-16 strings.
                         long minimumHexValue = Convert.ToInt64(this.MinimumValue, 16);
-                        long maximumHexadecimalValue = Convert.ToInt64(this.MaximumHexadecimalValue, 16);
+                        long maximumHexadecimalValue = (this.MaximumHexadecimalValue == null) ? long.MaxValue : Convert.ToInt64(this.MaximumHexadecimalValue, 16);
 
-                        // Same two bounds as the integer case, in base 16. Blanks read as 0 for
-                        // valueCreated and as F for valueTyped. Example: typing 'A' at 0 over "__"
-                        // gives 0xA0 and 0xAF.
+                        // Same two bounds as the integer case, in base 16, skipping literals.
+                        // Blanks read as 0 for valueCreated and as F for valueTyped. Example:
+                        // typing 'A' at 0 over "__" gives 0xA0 and 0xAF.
                         for (int currentPosition = 0; currentPosition < this.Text.Length; currentPosition++)
                         {
                             if (currentPosition == position)
@@ -703,7 +704,7 @@ namespace MaskedTextBox.Control
                                 valueTyped = valueTyped * 16 + Convert.ToInt64(input.ToString(), 16);
                             }
                             else
-                                if (char.IsLetterOrDigit(Text[currentPosition]))
+                                if (!this._maskChars[currentPosition].IsLiteral() && char.IsLetterOrDigit(Text[currentPosition]))
                                 {
                                     valueCreated = valueCreated * 16 + Convert.ToInt64(Text[currentPosition].ToString(), 16);
                                     valueTyped = valueTyped * 16 + Convert.ToInt64(Text[currentPosition].ToString(), 16);
@@ -728,29 +729,23 @@ namespace MaskedTextBox.Control
                         }
                         else
                         {
-                            if (valueCreated > maximumHexadecimalValue)
-                            {
-                                InternallyModified = true;
-                                this.Text = this.MaximumHexadecimalValue;
-                            }
-                            else
-                            {
-                                int index = 0;
-                                char[] toChange = this.Text.ToCharArray();
+                            // The bound that was passed is zero-padded to the slot count and
+                            // written into the slots from the left, literals kept. Example:
+                            // minimum 1F over "__:__" gives "00:1F".
+                            long bound = (valueCreated > maximumHexadecimalValue) ? maximumHexadecimalValue : minimumHexValue;
+                            int slotCount = this._maskChars.Count(maskChar => !maskChar.IsLiteral());
+                            int index = 0;
+                            char[] toChange = this.Text.ToCharArray();
 
-                                for (int j = 0; j < this.Text.Length; j++)
+                            for (int j = 0; j < this.Text.Length; j++)
+                            {
+                                if (!this._maskChars[j].IsLiteral())
                                 {
-                                    if (toChange[j] == '_' || char.IsLetterOrDigit(toChange[j]))
-                                    {
-                                        // The minimum is padded with "X" to the full text length,
-                                        // and characters are taken from its left, one per slot.
-                                        // Example: minimum 1F over "____" gives "001F".
-                                        toChange[j] = minimumHexValue.ToString("X" + this.Text.Length.ToString())[index++];
-                                    }
+                                    toChange[j] = bound.ToString("X" + slotCount.ToString())[index++];
                                 }
-                                InternallyModified = true;
-                                this.Text = new String(toChange);
                             }
+                            InternallyModified = true;
+                            this.Text = new String(toChange);
                             this.MoveForward();
                         }
                     }
