@@ -228,10 +228,11 @@ namespace MaskedTextBox.Control
         /// <returns> True if the specific input string was valid based on the mask. </returns>
         public bool IsTextValid()
         {
-            // Because of ValidateTextInternal, this returns false only for empty text or text
-            // longer than the mask. The characters themselves are not checked.
+            // False for empty text, text longer than the mask, or a slot still blank. The
+            // characters themselves are not checked.
             string displayText = String.Empty;
-            return this.ValidateTextInternal(this.Text, out displayText);
+            return this.ValidateTextInternal(this.Text, out displayText)
+                && !this._maskChars.Where((maskChar, index) => !maskChar.IsLiteral() && displayText[index] == maskChar.GetDefaultChar()).Any();
         }
 
         #endregion //Public Methods
