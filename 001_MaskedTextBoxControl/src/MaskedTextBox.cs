@@ -270,7 +270,7 @@ namespace MaskedTextBox.Control
         /// </summary>
         protected override void OnPreviewKeyDown(KeyEventArgs e)
         {
-            base.OnKeyDown(e);
+            base.OnPreviewKeyDown(e);
             if (this._maskChars.Count == 0)
                 return;
             if (e.Key == Key.Delete)
