@@ -1375,6 +1375,12 @@ namespace MaskedTextBox.Control
                                 {
                                 }
                             }
+                            else
+                            {
+                                // The digit is rejected: the caret goes back to its slot, which the
+                                // date part may have passed.
+                                this._caretIndex = this.CaretIndex = position;
+                            }
                     }
                     break;
 
