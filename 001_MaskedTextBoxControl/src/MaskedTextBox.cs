@@ -733,8 +733,8 @@ namespace MaskedTextBox.Control
                             // The bound that was passed is zero-padded to the slot count and
                             // written into the slots from the left, literals kept. Example:
                             // minimum 1F over "__:__" gives "00:1F".
-                            long bound = (valueCreated > maximumHexadecimalValue) ? maximumHexadecimalValue : minimumHexValue;
                             int slotCount = this._maskChars.Count(maskChar => !maskChar.IsLiteral());
+                            string boundText = ((valueCreated > maximumHexadecimalValue) ? maximumHexadecimalValue : minimumHexValue).ToString("X" + slotCount.ToString());
                             int index = 0;
                             char[] toChange = this.Text.ToCharArray();
 
@@ -742,7 +742,7 @@ namespace MaskedTextBox.Control
                             {
                                 if (!this._maskChars[j].IsLiteral())
                                 {
-                                    toChange[j] = bound.ToString("X" + slotCount.ToString())[index++];
+                                    toChange[j] = boundText[index++];
                                 }
                             }
                             InternallyModified = true;
