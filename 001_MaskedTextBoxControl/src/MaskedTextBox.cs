@@ -1019,12 +1019,12 @@ namespace MaskedTextBox.Control
 
                         // The limit is HHMM for a mask of five characters or fewer, and HHMMSS
                         // otherwise.
-                        long valorTiming = 0;
-                        long valorMax = 2359;
+                        long timeValue = 0;
+                        long maximumTimeValue = 2359;
 
                         if (InputMask.Length > 5)
                         {
-                            valorMax = 235959;
+                            maximumTimeValue = 235959;
                         }
 
 
@@ -1034,21 +1034,21 @@ namespace MaskedTextBox.Control
                         {
                             if (currentPosition == position)
                             {
-                                valorTiming = valorTiming * 10 + int.Parse(input.ToString());
+                                timeValue = timeValue * 10 + int.Parse(input.ToString());
                             }
                             else
                                 if (char.IsDigit(Text[currentPosition]))
                                 {
-                                    valorTiming = valorTiming * 10 + int.Parse(Text[currentPosition].ToString());
+                                    timeValue = timeValue * 10 + int.Parse(Text[currentPosition].ToString());
                                 }
                                 else
                                     if (this.Text[currentPosition] == '_')
                                     {
-                                        valorTiming *= 10;
+                                        timeValue *= 10;
                                     }
                         }
 
-                        if (validHourPart == true && valorTiming <= valorMax)
+                        if (validHourPart == true && timeValue <= maximumTimeValue)
                         {
                             isValid = true;
                         }
@@ -1077,7 +1077,7 @@ namespace MaskedTextBox.Control
                     if (char.IsDigit(input))
                     {
                         bool validHourPart = true;
-                        bool isDondeText = false;
+                        bool isDateValid = false;
                         bool changed = false;
                         int year, month, day;
 
@@ -1121,7 +1121,7 @@ namespace MaskedTextBox.Control
                         year = int.Parse(text.Substring(6, 2));
 
                         // Only date positions place the typed digit here. Time digits are placed
-                        // through valorTiming below.
+                        // through timeValue below.
                         if (position < 10)
                         {
                             textToArray[position] = input;
@@ -1264,7 +1264,7 @@ namespace MaskedTextBox.Control
 
                             // Records that the date part parses. A time digit is accepted only
                             // when this is true.
-                            isDondeText = true;
+                            isDateValid = true;
                         }
                         catch
                         {
@@ -1277,12 +1277,12 @@ namespace MaskedTextBox.Control
                                     textToArray[1] = '1';
                                     this.Text = new String(textToArray);
                                     this.MoveForward();
-                                    isDondeText = true;
+                                    isDateValid = true;
                                 }
                             }
                             catch
                             {
-                                isDondeText = false;
+                                isDateValid = false;
                             }
                         }
 
@@ -1312,14 +1312,14 @@ namespace MaskedTextBox.Control
                                 break;
                         }
 
-                        long valorTiming = 0;
-                        long valorMax = 2359;
+                        long timeValue = 0;
+                        long maximumTimeValue = 2359;
 
                         // A combined mask is longer than five characters, so the limit here is
                         // 235959.
                         if (InputMask.Length > 5)
                         {
-                            valorMax = 235959;
+                            maximumTimeValue = 235959;
                         }
 
                         // Reads only the time part, with blanks as 0. Example: typing '3' at 13
@@ -1328,31 +1328,31 @@ namespace MaskedTextBox.Control
                         {
                             if (currentPosition == position)
                             {
-                                valorTiming = valorTiming * 10 + int.Parse(input.ToString());
+                                timeValue = timeValue * 10 + int.Parse(input.ToString());
                             }
                             else
                                 if (char.IsDigit(Text[currentPosition]))
                                 {
-                                    valorTiming = valorTiming * 10 + int.Parse(Text[currentPosition].ToString());
+                                    timeValue = timeValue * 10 + int.Parse(Text[currentPosition].ToString());
                                 }
                                 else
                                     if (this.Text[currentPosition] == '_')
                                     {
-                                        valorTiming *= 10;
+                                        timeValue *= 10;
                                     }
                         }
 
-                        if (validHourPart == true && valorTiming <= valorMax && isDondeText == true)
+                        if (validHourPart == true && timeValue <= maximumTimeValue && isDateValid == true)
                         {
                             isValid = true;
                             // Spreads the six digits back over the time slots, filling any blanks
                             // with '0'. Example: 123000 becomes "12:30:00".
-                            textToArray[10] = (char)((valorTiming / 100000) + 48);
-                            textToArray[11] = (char)((valorTiming / 10000) % 10 + 48);
-                            textToArray[13] = (char)((valorTiming / 1000) % 10 + 48);
-                            textToArray[14] = (char)((valorTiming / 100) % 10 + 48);
-                            textToArray[16] = (char)((valorTiming / 10) % 10 + 48);
-                            textToArray[17] = (char)(valorTiming % 10 + 48);
+                            textToArray[10] = (char)((timeValue / 100000) + 48);
+                            textToArray[11] = (char)((timeValue / 10000) % 10 + 48);
+                            textToArray[13] = (char)((timeValue / 1000) % 10 + 48);
+                            textToArray[14] = (char)((timeValue / 100) % 10 + 48);
+                            textToArray[16] = (char)((timeValue / 10) % 10 + 48);
+                            textToArray[17] = (char)(timeValue % 10 + 48);
 
                             InternallyModified = true;
                             this.Text = new String(textToArray);
