@@ -572,32 +572,32 @@ namespace MaskedTextBox.Control
                 case InputMaskValidationFlags.AllowInteger:
                     if (char.IsDigit(input))
                     {
-                        long valueCreated = 0;
-                        long valueTyped = 0;
+                        long smallestCompletion = 0;
+                        long largestCompletion = 0;
                         long valueInputMask = 0;
 
                         // Builds two bounds from the digit slots in order, skipping literals.
-                        // valueCreated reads blanks as 0, the smallest completion, and valueTyped
-                        // reads blanks as 9, the largest. Example: typing '1' at 0 over "__" gives
-                        // valueCreated 10 and valueTyped 19.
+                        // smallestCompletion reads blanks as 0 and largestCompletion reads them as
+                        // 9. Example: typing '1' at 0 over "__" gives smallestCompletion 10 and
+                        // largestCompletion 19.
                         for (int currentPosition = 0; currentPosition < this.Text.Length; currentPosition++)
                         {
                             if (currentPosition == position)
                             {
-                                valueCreated = valueCreated * 10 + int.Parse(input.ToString());
-                                valueTyped = valueTyped * 10 + int.Parse(input.ToString());
+                                smallestCompletion = smallestCompletion * 10 + int.Parse(input.ToString());
+                                largestCompletion = largestCompletion * 10 + int.Parse(input.ToString());
                             }
                             else
                                 if (char.IsDigit(this.Text[currentPosition]))
                                 {
-                                    valueCreated = valueCreated * 10 + int.Parse(Text[currentPosition].ToString());
-                                    valueTyped = valueTyped * 10 + int.Parse(Text[currentPosition].ToString());
+                                    smallestCompletion = smallestCompletion * 10 + int.Parse(Text[currentPosition].ToString());
+                                    largestCompletion = largestCompletion * 10 + int.Parse(Text[currentPosition].ToString());
                                 }
                                 else
                                     if (this.Text[currentPosition] == '_')
                                     {
-                                        valueCreated *= 10;
-                                        valueTyped = valueTyped * 10 + 9;
+                                        smallestCompletion *= 10;
+                                        largestCompletion = largestCompletion * 10 + 9;
                                     }
                         }
 
@@ -613,14 +613,14 @@ namespace MaskedTextBox.Control
                         // Accepts while the smallest completion does not pass the mask limit and
                         // the largest can still reach MinimumValue. long.Parse throws if
                         // MinimumValue is not a decimal number.
-                        if (valueCreated <= valueInputMask &&
-                            long.Parse(this.MinimumValue) <= valueTyped)
+                        if (smallestCompletion <= valueInputMask &&
+                            long.Parse(this.MinimumValue) <= largestCompletion)
                         {
                             isValid = true;
                         }
                         else
                         {
-                            if (valueCreated > valueInputMask)
+                            if (smallestCompletion > valueInputMask)
                             {
                                 // Too large: the text is replaced by the mask, which is the
                                 // maximum. isValid stays false, so the typed digit is not written
@@ -629,7 +629,7 @@ namespace MaskedTextBox.Control
                                 this.Text = this.InputMask;
                             }
                             else
-                                if (long.Parse(this.MinimumValue) > valueTyped)
+                                if (long.Parse(this.MinimumValue) > largestCompletion)
                                 {
                                     int index = 0;
                                     char[] text = this.Text.ToCharArray();
@@ -686,8 +686,8 @@ namespace MaskedTextBox.Control
 
                     if (char.IsDigit(input) || ((char.IsLetter(input)) && input >= 'A' && input <= 'F'))
                     {
-                        long valueCreated = 0;
-                        long valueTyped = 0;
+                        long smallestCompletion = 0;
+                        long largestCompletion = 0;
                         // MinimumValue is read as hexadecimal here and falls back to "0" when
                         // unset. An unset maximum sets no limit. Both values must be valid
                         // base-16 strings.
@@ -695,32 +695,32 @@ namespace MaskedTextBox.Control
                         long maximumHexadecimalValue = (this.MaximumHexadecimalValue == null) ? long.MaxValue : Convert.ToInt64(this.MaximumHexadecimalValue, 16);
 
                         // Same two bounds as the integer case, in base 16, skipping literals.
-                        // Blanks read as 0 for valueCreated and as F for valueTyped. Example:
-                        // typing 'A' at 0 over "__" gives 0xA0 and 0xAF.
+                        // Blanks read as 0 for smallestCompletion and as F for largestCompletion.
+                        // Example: typing 'A' at 0 over "__" gives 0xA0 and 0xAF.
                         for (int currentPosition = 0; currentPosition < this.Text.Length; currentPosition++)
                         {
                             if (currentPosition == position)
                             {
-                                valueCreated = valueCreated * 16 + Convert.ToInt64(input.ToString(), 16);
-                                valueTyped = valueTyped * 16 + Convert.ToInt64(input.ToString(), 16);
+                                smallestCompletion = smallestCompletion * 16 + Convert.ToInt64(input.ToString(), 16);
+                                largestCompletion = largestCompletion * 16 + Convert.ToInt64(input.ToString(), 16);
                             }
                             else
                                 if (!this._maskChars[currentPosition].IsLiteral() && char.IsLetterOrDigit(Text[currentPosition]))
                                 {
-                                    valueCreated = valueCreated * 16 + Convert.ToInt64(Text[currentPosition].ToString(), 16);
-                                    valueTyped = valueTyped * 16 + Convert.ToInt64(Text[currentPosition].ToString(), 16);
+                                    smallestCompletion = smallestCompletion * 16 + Convert.ToInt64(Text[currentPosition].ToString(), 16);
+                                    largestCompletion = largestCompletion * 16 + Convert.ToInt64(Text[currentPosition].ToString(), 16);
                                 }
                                 else
                                     if (this.Text[currentPosition] == '_')
                                     {
-                                        valueCreated *= 16;
-                                        valueTyped = valueTyped * 16 + 15;
+                                        smallestCompletion *= 16;
+                                        largestCompletion = largestCompletion * 16 + 15;
                                     }
                         }
 
                         // As in the integer case, accepts while the smallest completion does not
                         // pass the maximum and the largest can still reach the minimum.
-                        if (valueCreated <= maximumHexadecimalValue && valueTyped >= minimumHexValue)
+                        if (smallestCompletion <= maximumHexadecimalValue && largestCompletion >= minimumHexValue)
                         {
                             // The accepted character is written here and the caret advanced.
                             // isValid is left false, so OnPreviewTextInput does not write it a
@@ -734,7 +734,7 @@ namespace MaskedTextBox.Control
                             // written into the slots from the left, literals kept. Example:
                             // minimum 1F over "__:__" gives "00:1F".
                             int slotCount = this._maskChars.Count(maskChar => !maskChar.IsLiteral());
-                            string boundText = ((valueCreated > maximumHexadecimalValue) ? maximumHexadecimalValue : minimumHexValue).ToString("X" + slotCount.ToString());
+                            string boundText = ((smallestCompletion > maximumHexadecimalValue) ? maximumHexadecimalValue : minimumHexValue).ToString("X" + slotCount.ToString());
                             int index = 0;
                             char[] toChange = this.Text.ToCharArray();
 
