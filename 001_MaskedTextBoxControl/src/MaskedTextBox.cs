@@ -513,9 +513,9 @@ namespace MaskedTextBox.Control
                 string text = e.DataObject.GetData(typeof(string)).ToString();
                 for (int i = 0; i < text.Length; i++)
                 {
-                    TextCompositionEventArgs event2 = new TextCompositionEventArgs(null, new TextComposition(null, null, text[i].ToString()));
-                    event2.RoutedEvent = UIElement.TextInputEvent;
-                    this.OnPreviewTextInput(event2);
+                    TextCompositionEventArgs textInputEvent = new TextCompositionEventArgs(null, new TextComposition(null, null, text[i].ToString()));
+                    textInputEvent.RoutedEvent = UIElement.TextInputEvent;
+                    this.OnPreviewTextInput(textInputEvent);
                 }
             }
             e.CancelCommand();

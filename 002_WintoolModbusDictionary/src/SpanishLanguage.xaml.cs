@@ -18,10 +18,10 @@ namespace WintoolModbusDictionary
             // instance that may hold only part of the entries, or none.
             try {
                 this.InitializeComponent();
-            } catch (Exception eCode) {
+            } catch (Exception exception) {
                 // Shows the message, the inner exception's message if there is one, and the stack
                 // trace, each on its own line.
-                MessageBox.Show(eCode.Message + "\r\n" + (eCode.InnerException != null ? eCode.InnerException.Message : "") + "\r\n" + eCode.StackTrace);
+                MessageBox.Show(exception.Message + "\r\n" + (exception.InnerException != null ? exception.InnerException.Message : "") + "\r\n" + exception.StackTrace);
             }
             
         }
