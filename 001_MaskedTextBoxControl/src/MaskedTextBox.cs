@@ -820,14 +820,14 @@ namespace MaskedTextBox.Control
                         if (month > 12)
                         {
                             textToArray[4] = '2';
-                            month = (((int)textToArray[3] - 48) * 10) + (int)textToArray[4] - 48;
+                            month = ((textToArray[3] - 48) * 10) + textToArray[4] - 48;
                             changed = true;
                         }
                         else
                             if (month < 1 && textToArray[3] != '_')
                             {
                                 textToArray[4] = '1';
-                                month = (((int)textToArray[3] - 48) * 10) + (int)textToArray[4] - 48;
+                                month = ((textToArray[3] - 48) * 10) + textToArray[4] - 48;
                                 changed = true;
                             }
 
@@ -929,7 +929,7 @@ namespace MaskedTextBox.Control
                         }
 
                         // Day is re-read from the array, where 48 is the code of '0'.
-                        day = (((int)textToArray[0] - 48) * 10) + (int)textToArray[1] - 48;
+                        day = ((textToArray[0] - 48) * 10) + textToArray[1] - 48;
                         // From here the adjusted array is always written back when the date
                         // parses.
                         changed = true;
@@ -948,8 +948,8 @@ namespace MaskedTextBox.Control
 
                             year += 2000;
                             // Used only for the exception it throws when the date does not exist.
-                            // The result is unused. The ro-RO culture reads the numbers day first.
-                            DateTime dt = DateTime.Parse(day + "/" + month.ToString() + "/" + year, new System.Globalization.CultureInfo("ro-RO", false));
+                            // The ro-RO culture reads the numbers day first.
+                            DateTime.Parse(day + "/" + month.ToString() + "/" + year, new System.Globalization.CultureInfo("ro-RO", false));
 
                             // Writes the corrected date itself and sets InternallyModified.
                             // OnPreviewTextInput then keeps this text instead of overwriting the
@@ -972,7 +972,7 @@ namespace MaskedTextBox.Control
                             {
                                 if (position == 6 || position == 7)
                                 {
-                                    DateTime dt = DateTime.Parse((day - 1).ToString() + "/" + month.ToString() + "/" + year.ToString(), new System.Globalization.CultureInfo("ro-RO", false));
+                                    DateTime.Parse((day - 1).ToString() + "/" + month.ToString() + "/" + year.ToString(), new System.Globalization.CultureInfo("ro-RO", false));
                                     InternallyModified = true;
                                     textToArray[1] = '1';
                                     this.Text = new String(textToArray);
@@ -1134,14 +1134,14 @@ namespace MaskedTextBox.Control
                         if (month > 12)
                         {
                             textToArray[4] = '2';
-                            month = (((int)textToArray[3] - 48) * 10) + (int)textToArray[4] - 48;
+                            month = ((textToArray[3] - 48) * 10) + textToArray[4] - 48;
                             changed = true;
                         }
                         else
                             if (month < 1 && textToArray[3] != '_')
                             {
                                 textToArray[4] = '1';
-                                month = (((int)textToArray[3] - 48) * 10) + (int)textToArray[4] - 48;
+                                month = ((textToArray[3] - 48) * 10) + textToArray[4] - 48;
                                 changed = true;
                             }
 
@@ -1239,7 +1239,7 @@ namespace MaskedTextBox.Control
                                 break;
                         }
 
-                        day = (((int)textToArray[0] - 48) * 10) + (int)textToArray[1] - 48;
+                        day = ((textToArray[0] - 48) * 10) + textToArray[1] - 48;
                         changed = true;
                         try
                         {
@@ -1253,7 +1253,7 @@ namespace MaskedTextBox.Control
                             }
 
                             year += 2000;
-                            DateTime dt = DateTime.Parse(day + "/" + month.ToString() + "/" + year, new System.Globalization.CultureInfo("ro-RO", false));
+                            DateTime.Parse(day + "/" + month.ToString() + "/" + year, new System.Globalization.CultureInfo("ro-RO", false));
 
                             if (changed)
                             {
@@ -1272,7 +1272,7 @@ namespace MaskedTextBox.Control
                             {
                                 if (position == 6 || position == 7)
                                 {
-                                    DateTime dt = DateTime.Parse((day - 1).ToString() + "/" + month.ToString() + "/" + year.ToString(), new System.Globalization.CultureInfo("ro-RO", false));
+                                    DateTime.Parse((day - 1).ToString() + "/" + month.ToString() + "/" + year.ToString(), new System.Globalization.CultureInfo("ro-RO", false));
                                     InternallyModified = true;
                                     textToArray[1] = '1';
                                     this.Text = new String(textToArray);
